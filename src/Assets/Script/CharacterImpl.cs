@@ -123,7 +123,7 @@ public class CharacterImpl:MonoBehaviour {
 		}
 	}
 
-	public void AddAttackQue(int atkID,string nextAnim,string justMode,bool overwrite)
+	public void AddAttackQue(int atkID,string nextAnim,string justMode = "",bool overwrite = false)
 	{
 		fadingToIdle = false;
 		nextJustMode = justMode;

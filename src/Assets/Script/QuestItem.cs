@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using Master;
+using static Master;
 using System.Collections.Generic;
 
 public class QuestItem : MonoBehaviour, IItem {

@@ -2,12 +2,9 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Console;
-using DG.Tweening;
-using Prime31;
 using UnityEngine.UI;
 using System.Reflection;
-using Master;
+using static Master;
 using TouchScript.Gestures;
 
 public class SelfController : MonoBehaviour {
@@ -322,7 +319,7 @@ public class SelfController : MonoBehaviour {
 		string[] dirs = {"t" , "u" , "d" , "r" , "l" };
 		Type _t = currentCombo.GetType();
 		for(int i = 0; i < dirs.Length; i++) {
-			int ncId = (int)_t.InvokeMember(dirs[i], BindingFlags.GetField | BindingFlags.Instance, null, currentCombo , null);
+			int ncId = (int)_t.InvokeMember(dirs[i], BindingFlags.GetField | BindingFlags.Instance | BindingFlags.Public, null, currentCombo , null);
 			COMBO nextComboData = M.master.combo.Find(c => c.id == ncId);
 			if(ncId > 0 && playerStatus.attackIdList.Contains(nextComboData.attackId)) {
 				return true;

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TouchScript;
 using TouchScript.Gestures;
-using TouchScript.Gestures.Simple;
 using UnityEngine.SceneManagement;
 using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
