@@ -93,7 +93,7 @@ public class ScrollRect : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 		}
 	}
 
-	// setting a normalized position stops the inertia on that axis, as in Unity
+	// setting a normalized position (a change over 0.01; NaN moves nothing) stops the inertia on that axis, as in Unity
 	public float horizontalNormalizedPosition {
 		get {
 			float r = range.x;
@@ -102,7 +102,7 @@ public class ScrollRect : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 		set {
 			Vector2 p = content.anchoredPosition;
 			float x = -value * range.x;
-			if (x == p.x) return;
+			if (!(Mathf.Abs(x - p.x) > 0.01f)) return;
 			p.x = x;
 			content.anchoredPosition = p;
 			velocity.x = 0f;
@@ -117,7 +117,7 @@ public class ScrollRect : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 		set {
 			Vector2 p = content.anchoredPosition;
 			float y = (1f - value) * range.y;
-			if (y == p.y) return;
+			if (!(Mathf.Abs(y - p.y) > 0.01f)) return;
 			p.y = y;
 			content.anchoredPosition = p;
 			velocity.y = 0f;
