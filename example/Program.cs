@@ -34,13 +34,17 @@ public static class Program {
 		}
 	}
 
-	static void Act(string[] a, string line) {
+	public static void Act(string[] a, string line) {
 		switch (a[0]) {
-		case "wait":
+		case "wait": // a 1 ms nap a frame lets network replies arrive as in real play
+			Action nap = () => System.Threading.Thread.Sleep(1);
+			EngineLoop.AnimationStep += nap;
 			Host.Seconds(Num(a[1]));
+			EngineLoop.AnimationStep -= nap;
 			break;
 		case "click":
-			Send(Find(a[1]), a[2], Rest(line, 3));
+			if (a.Length > 4) Call(Find(a[1]), a[2], a.Skip(3).ToArray());
+			else Send(Find(a[1]), a[2], Rest(line, 3));
 			break;
 		case "row":
 			Send(Row(a[1], int.Parse(a[2])), a[3], Rest(line, 4));
@@ -96,6 +100,13 @@ public static class Program {
 		g.SendMessage(method, o);
 	}
 
+	// A button wired to a method of several parameters: each ARG converted to its parameter's type.
+	static void Call(GameObject g, string method, string[] args) {
+		foreach (MonoBehaviour m in g.GetComponentsInChildren<MonoBehaviour>(true).Where(m => m.gameObject == g))
+			foreach (MethodInfo f in m.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(f => f.Name == method && f.GetParameters().Length == args.Length))
+				f.Invoke(m, f.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray());
+	}
+
 	static IEnumerable<Transform> Roots() => Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
 
 	static string PathOf(Transform t) => (t.parent == null ? "" : PathOf(t.parent)) + "/" + t.name;
@@ -111,7 +122,7 @@ public static class Program {
 	}
 
 	// The K-th shown row of a ScrollList: active rows of its content from the list's start on, in their order along it.
-	static GameObject Row(string path, int k) {
+	public static GameObject Row(string path, int k) {
 		ScrollList l = Find(path).GetComponent<ScrollList>();
 		RectTransform c = l.GetComponent<ScrollRect>().content;
 		Func<RectTransform, float> at = r => l.isVertical ? -r.anchoredPosition.y - c.anchoredPosition.y : r.anchoredPosition.x + c.anchoredPosition.x;

@@ -141,7 +141,7 @@ public static partial class Scenes {
 			if (a.animation == "none" || clips.Exists(x => x.name == a.animation)) continue;
 			int parts = a.effect == "power" ? 3 : Array.IndexOf(TwoParts, a.effect) >= 0 ? 2 : 1;
 			float end = 0.1f + 0.15f * parts, len = end + 0.3f;
-			AnimationClip c = Clip(a.animation, len, WrapMode.ClampForever, 0.1f, end, a.effect == "shieldDash");
+			AnimationClip c = Clip(a.animation, len, WrapMode.ClampForever, 0.11f, end, a.effect == "shieldDash");
 			for (int i = 0; i < parts; i++) {
 				Event(c, 0.1f + 0.15f * i, "onSwing", i);
 				Event(c, 0.12f + 0.15f * i, "onSlash", i);
@@ -154,7 +154,7 @@ public static partial class Scenes {
 		return clips;
 	}
 
-	// The slash hit box (and the shield's for a shield attack) is on from `on` to `off` only.
+	// The slash hit box (and the shield's for a shield attack) is on from `on` (just after the first onSwing filled its SlashData) to `off` only.
 	static AnimationClip Clip(string name, float length, WrapMode mode, float on = 0, float off = 0, bool shield = false) {
 		AnimationClip c = new AnimationClip { name = name, length = length, wrapMode = mode };
 		AnimationCurve swing = new AnimationCurve(new Keyframe(0, 0), new Keyframe(on, off > on ? 1 : 0), new Keyframe(off, 0));

@@ -66,6 +66,7 @@ public class BackupTests : IDisposable {
 		menu.SendMessage("UploadSaveData");
 		Assert.True(Until(() => backupText.text != string.Empty));
 		Assert.Equal(M.Str("error00"), backupText.text);
+		Assert.Contains("error", AudioSource.played);
 		Assert.Empty(Host.Errors);
 	}
 
@@ -122,6 +123,7 @@ public class BackupTests : IDisposable {
 		TitleController title = Title("ABCD-EFGH-IJKL");
 		Assert.True(Until(() => title.resultText.text != string.Empty));
 		Assert.Equal(M.Str("error00"), title.resultText.text);
+		Assert.Contains("error", AudioSource.played);
 	}
 
 	[Fact]

@@ -72,10 +72,11 @@ namespace UnityEngine
 		bool playing, paused;
 		double start;
 		public bool isPlaying => playing && !paused && clip != null && (loop || Time.rt - start < clip.length);
-		public void Play() { playing = true; paused = false; start = Time.rt; }
+		public static readonly List<string> played = new List<string>();
+		public void Play() { playing = true; paused = false; start = Time.rt; if (clip != null) played.Add(clip.name); }
 		public void Stop() => playing = false;
 		public void Pause() => paused = true;
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1) { }
+		public void PlayOneShot(AudioClip clip, float volumeScale = 1) => played.Add(clip.name);
 	}
 
 	public static class GUI

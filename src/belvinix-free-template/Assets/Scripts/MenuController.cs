@@ -950,6 +950,7 @@ public class MenuController : MonoBehaviour
 
 		playerStatus.money += M.CalcSellPrice(itemBase.data);
 		DestroyGear(itemBase.data);
+		M.Save("playerStatus", playerStatus);
 
 		Sound.Instance.PlaySE("sell");
 		HideDetail(false);
