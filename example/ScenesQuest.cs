@@ -116,6 +116,7 @@ public static partial class Scenes {
 		g.tag = tag;
 		BoxCollider2D b = g.GetComponent<BoxCollider2D>();
 		b.offset = new Vector2(0.7f, 0.6f);
+		b.size = new Vector2(1, 2); // tall enough for a boss, which its scale lifts (no gravity here to set it down)
 		b.isTrigger = true;
 		b.enabled = on;
 		return g.GetComponent<SlashData>();

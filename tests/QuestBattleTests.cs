@@ -72,6 +72,7 @@ public class QuestBattleTests {
 		q.SendMessage("CloseHowto");
 		Assert.True(M.Load<bool>("tutorialFinished"));
 		Host.Seconds(1.05f);
+		// the first of each kind at once (enemy 1 attacks with 101, enemy 2 with 102)
 		Assert.Equal(new[] { 1, 2 }, Active().Select(e => e.attackID - 100).OrderBy(i => i));
 		// each second more come by their rate; the boss only when at most one enemy is left
 		while (!boss.gameObject.activeSelf) {
@@ -100,6 +101,7 @@ public class QuestBattleTests {
 		Flick("left");
 		Assert.Equal(105, self.currentCombo.id);
 		Host.Seconds(0.1f);
+		Assert.Equal((1, false), (History.childCount, q.comboText.gameObject.activeSelf));
 		Tap();
 		Host.Seconds(0.8f);
 		// in the just window of 101: T leads to the learned 121, U to 122 whose attack is not learned
@@ -149,6 +151,7 @@ public class QuestBattleTests {
 			en.rb.velocity = Vector2.zero;
 			float x = en.transform.position.x;
 			int hp = en.status.hp;
+			AudioSource.played.Clear();
 			if (input == "tap") Tap(); else Flick(input);
 			Host.Seconds(0.5f);
 			Assert.Equal((self.currentCombo.attackId, me.status.cri), (sd.data.id, sd.cri));
@@ -158,9 +161,19 @@ public class QuestBattleTests {
 			Assert.Equal(d.ToString(), Damages(c).Single().text);
 			Assert.True(en.transform.position.x > x);
 			Assert.Equal(avoid + sa == 0, en.IsPlaying("anim_damage") && e.stopTime > 0);
+			Assert.Contains(sd.data.hitSE, AudioSource.played);
 			fx.Add(sd.data.hitEffect);
 			Assert.Equal(fx.Count(f => f == sd.data.hitEffect), Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name == sd.data.hitEffect + "(Clone)"));
 		}
+		// hitNum 1: of two enemies in reach only one is hit
+		Host.Seconds(2.5f);
+		EnemyController[] two = Active().Take(2).ToArray();
+		Keep(two[0], 0.8f);
+		two[1].character.transform.SetPositionX(me.transform.position.x + 0.9f);
+		int[] hp0 = two.Select(o => o.character.status.hp).ToArray();
+		Tap();
+		Host.Seconds(0.5f);
+		Assert.Single(two.Where((o, i) => o.character.status.hp < hp0[i]));
 		Assert.Empty(Host.Errors);
 	}
 
@@ -202,10 +215,11 @@ public class QuestBattleTests {
 		Keep(e, 0.8f);
 		Tap();
 		Host.Seconds(0.4f);
+		Assert.Contains("goblin01", AudioSource.played);
 		SpriteRenderer head = Object.FindObjectsOfType<SpriteRenderer>().Single(r => r.name == "head" && r.tag == "Enemy" && r.transform.parent == null);
 		Assert.NotNull(head.GetComponent<Rigidbody2D>());
 		Host.Seconds(2.5f);
-		Assert.True(e == null);
+		Assert.True(e == null && head == null);
 		Assert.Empty(Host.Errors);
 	}
 }
