@@ -98,7 +98,7 @@ public static partial class Scenes {
 		b.localPosition = new Vector3(0, 0.5f, 0);
 		h.localPosition = new Vector3(0, 1.1f, 0);
 		BoxCollider2D bc = b.gameObject.AddComponent<BoxCollider2D>();
-		bc.size = new Vector2(0.5f, 0.8f);
+		bc.size = new Vector2(0.5f, enemy ? 0.8f : 8); // the player's body and slash reach any height: no gravity here sets a knocked-up or scaled enemy down
 		bc.isTrigger = true;
 		PolygonCollider2D hc = h.gameObject.AddComponent<PolygonCollider2D>();
 		hc.points = new[] { new Vector2(-0.25f, -0.25f), new Vector2(0.25f, 0.25f) };
@@ -116,7 +116,7 @@ public static partial class Scenes {
 		g.tag = tag;
 		BoxCollider2D b = g.GetComponent<BoxCollider2D>();
 		b.offset = new Vector2(0.7f, 0.6f);
-		b.size = new Vector2(1, 2); // tall enough for a boss, which its scale lifts (no gravity here to set it down)
+		b.size = new Vector2(1, tag == "Player" ? 8 : 2); // tall enough for a boss, which its scale lifts (no gravity here to set it down)
 		b.isTrigger = true;
 		b.enabled = on;
 		return g.GetComponent<SlashData>();
