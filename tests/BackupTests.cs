@@ -12,9 +12,7 @@ public class BackupTests : IDisposable {
 	int port;
 
 	public BackupTests(){
-		Scenes.Register();
-		Host.Reset();
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
+		SceneTests.Fresh();
 		M.levelStatus = string.Empty;
 		port = BackupServer.Start();
 		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port);

@@ -109,10 +109,7 @@ public class GameClassTests
 	[Fact]
 	public void DiamondPurchaseDeclinedThenApprovedByTheTest()
 	{
-		Host.Reset();
-		Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "gameclass-" + Guid.NewGuid());
-		Directory.CreateDirectory(Host.PersistentDataPath);
-		Scenes.Register();
+		SceneTests.Fresh();
 		Host.LoadScene("menu");
 		Host.Frames(2);
 		var menu = GameObject.FindWithTag("GameController").GetComponent<MenuController>();

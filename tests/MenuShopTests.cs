@@ -11,9 +11,7 @@ public class MenuShopTests {
 	MenuController menu;
 
 	public MenuShopTests() {
-		Host.Reset();
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory("menushop").FullName;
-		Scenes.Register();
+		SceneTests.Fresh();
 		Host.LoadScene("menu");
 		Host.Frames(2);
 		menu = UnityEngine.Object.FindObjectOfType<MenuController>();

@@ -12,9 +12,7 @@ public class QuestBattleTests {
 	SelfController self;
 
 	static void Menu() {
-		Host.Reset();
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory("battle").FullName;
-		Scenes.Register();
+		SceneTests.Fresh();
 		Host.LoadScene("menu");
 		Host.Seconds(0.5f);
 	}

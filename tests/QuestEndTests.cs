@@ -17,9 +17,7 @@ public class QuestEndTests {
 
 	// A new save made by the menu (changed by `edit`), then quest `id` loaded directly (M.currentQuestID), its tutorial closed.
 	static void Begin(int id, Action<PlayerStatus> edit = null) {
-		Host.Reset();
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory("questend").FullName;
-		Scenes.Register();
+		SceneTests.Fresh();
 		Host.LoadScene("menu");
 		Host.Seconds(1);
 		PlayerStatus s = Saved;

@@ -8,8 +8,7 @@ using Xunit;
 
 public class SaveTests {
 	public SaveTests(){
-		Host.Reset();
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
+		SceneTests.Fresh();
 		ES2TypeManager.types = null;// ES2 finds ES2Init.Init itself
 	}
 

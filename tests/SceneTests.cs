@@ -5,9 +5,10 @@ using Xunit;
 
 // Each scene, built as the example builds it, loads and runs a few seconds with no error logged.
 public class SceneTests {
-	static void Fresh() {
+	// A new world for a test: nothing loaded, a fresh save folder, the example's scenes registered.
+	internal static void Fresh() {
 		Host.Reset();
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory("scene").FullName;
+		Host.PersistentDataPath = Directory.CreateTempSubdirectory("game").FullName;
 		Scenes.Register();
 	}
 

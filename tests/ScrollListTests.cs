@@ -7,9 +7,7 @@ using Xunit;
 public class ScrollListTests {
 	[Fact]
 	public void ComboRowsShowTheirInputsAndHideWhenTheDataRunsOut() {
-		Host.Reset();
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory("list").FullName;
-		Scenes.Register();
+		SceneTests.Fresh();
 		Host.LoadScene("menu");
 		Host.Frames(2);
 		GameObject panel = GameObject.FindWithTag("GameController").transform.Find("Canvas/ComboPanel").gameObject;

@@ -8,9 +8,7 @@ using Xunit;
 // The title and the menu's jobs, played through the example's actions on the scenes it builds.
 public class TitleMenuTests {
 	static void Fresh() {
-		Host.Reset();
-		Host.PersistentDataPath = Directory.CreateTempSubdirectory("menuA").FullName;
-		Scenes.Register();
+		SceneTests.Fresh();
 		M.ChangeLanguage("en");
 		M.levelStatus = string.Empty;
 		M.lastShowQuestAreaIndex = -1;
