@@ -33,10 +33,11 @@ public class BackupTests : IDisposable {
 		using(HttpClient c = new HttpClient()) return c.GetStringAsync(url + query).Result;
 	}
 
-	// a first launch's save, uploaded straight to the server; answers its backup id
-	static string UploadNewSave(){
+	// a first launch's save (with key, if given, as its phone's key), uploaded straight to the server; answers its backup id
+	static string UploadNewSave(string key = null){
 		Host.LoadScene("menu");
 		Host.Frames(2);
+		if(key != null) M.Save("Key", key);
 		using(HttpClient c = new HttpClient()){
 			string r = c.PostAsync(url + "?webfilename=", new ByteArrayContent(File.ReadAllBytes(Application.persistentDataPath + "/" + M.saveFile))).Result.Content.ReadAsStringAsync().Result;
 			return (string)((Dictionary<string, object>)MiniJSON.Json.Deserialize(r))["filename"];
@@ -84,7 +85,8 @@ public class BackupTests : IDisposable {
 
 	[Fact]
 	public void DownloadSaveDataReplacesTheSave(){
-		string id = UploadNewSave();
+		string id = UploadNewSave("0000000000000000");
+		Host.PersistentDataPath = Directory.CreateTempSubdirectory("game").FullName;
 		M.Save("marker", "local");
 		TitleController title = Title(id);
 		Assert.True(Until(() => !title.downloadPanel.activeSelf));
@@ -93,6 +95,9 @@ public class BackupTests : IDisposable {
 		Assert.Equal(id, M.Load<string>("backupID"));
 		Assert.True(M.Exists("bag"));
 		Assert.Equal("1", Get("?filename=" + id + "&mode=downNum"));
+		Assert.Equal(M.GetDeviceID(), M.Load<string>("Key"));
+		Assert.NotNull(Menu());
+		Assert.False(Host.QuitRequested);
 		Assert.Empty(Host.Errors);
 	}
 

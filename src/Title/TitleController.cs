@@ -108,6 +108,7 @@ public class TitleController : MonoBehaviour {
 			M.Save("downNum", (int)(long)jsonDict["downNum"]);
 			Log.p("downNum:" + M.Load<int>("downNum"));
 			M.Save("backupID", backupID);
+			M.Save("Key", M.GetDeviceID());
 			Log.p("ダウンロード完了");
 			Sound.Instance.PlaySE("download");
 			downloadPanel.SetActive(false);
