@@ -49,8 +49,10 @@ public static class Program {
 		case "row":
 			Send(Row(a[1], int.Parse(a[2])), a[3], Rest(line, 4));
 			break;
-		case "type":
-			Find(a[1]).GetComponent<InputField>().text = Rest(line, 2) ?? "";
+		case "type": // an input field, or a Text read as one (the text child of a field in Unity)
+			GameObject at = Find(a[1]);
+			if (at.GetComponent<InputField>() != null) at.GetComponent<InputField>().text = Rest(line, 2) ?? "";
+			else at.GetComponent<Text>().text = Rest(line, 2) ?? "";
 			break;
 		case "slide":
 			Find(a[1]).GetComponent<Slider>().value = Num(a[2]);

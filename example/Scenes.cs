@@ -34,6 +34,13 @@ public static partial class Scenes {
 		return t;
 	}
 
+	// A fixed label: its text is a lang key, registered as the scene does so that a change of language translates it.
+	static Text L(string name, Transform parent, string key) {
+		Text t = T(name, parent, key);
+		M.AddLocalizableText(t);
+		return t;
+	}
+
 	static GameObject Off(GameObject g) {
 		g.SetActive(false);
 		return g;
@@ -116,14 +123,14 @@ public static partial class Scenes {
 		fx.AddComponent<ParticleSystem>();
 		GameObject start = Go("StartButton", c, typeof(Selectable), typeof(Button));
 		start.GetComponent<Button>().effectToPlay = fx.transform;
-		T("Text", start.transform, "Start");
-		T("Text", Go("DownloadButton", c, typeof(Selectable)).transform, "Restore a backup");
+		L("Text", start.transform, "スタート");
+		L("Text", Go("DownloadButton", c, typeof(Selectable)).transform, "バックアップ復元");
 		tc.errorText = T("errorText", c);
 		Transform p = (tc.downloadPanel = Go("downloadPanel", c)).transform;
 		tc.downloadKey1 = C<InputField>("key1", p);
 		tc.downloadKey2 = C<InputField>("key2", p);
 		tc.downloadKey3 = C<InputField>("key3", p);
 		tc.resultText = T("resultText", p);
-		T("Text", Go("DownloadButton", p, typeof(Selectable)).transform, "Download");
+		L("Text", Go("DownloadButton", p, typeof(Selectable)).transform, "ダウンロード");
 	}
 }

@@ -9,7 +9,7 @@ public static partial class Scenes {
 		MenuController mc = root.AddComponent<MenuController>();
 		Transform c = Canvas(root.transform), pop = Go("CanvasPopup", root.transform).transform;
 		foreach (string n in new[] { "Stamina", "Exp", "Money", "Diamond" }) T(n + "Text", Go(n, c).transform);
-		mc.statusLabel = T("statusLabel", c, "HP\nATK\nDEF\nPOWER\nCRI\nCRI DMG\nHIT\nSPEED");
+		mc.statusLabel = L("statusLabel", c, "ステータス項目");
 		mc.statusText = T("statusText", c);
 		mc.testText = T("testText", c);
 
@@ -22,7 +22,10 @@ public static partial class Scenes {
 		a.historyItem.AddComponent<Image>();
 		List("ActionSkillList", Go("ActionSkillPanel", c).transform, Auto(a), true);
 		List("ComboList", Go("ComboPanel", c).transform, Auto(Row<ComboItem>("ComboItem", 720, 150)), true);
-		List("BodySkillList", Go("BodySkillPanel", c).transform, Auto(Row<BodySkillItem>("BodySkillItem", 720, 150)), true);
+		BodySkillItem b = Auto(Row<BodySkillItem>("BodySkillItem", 720, 150));
+		b.buyText.transform.SetParent(b.buyButton.transform, false); // the button's own labels, hidden with it
+		b.buyCost.transform.SetParent(b.buyButton.transform, false);
+		List("BodySkillList", Go("BodySkillPanel", c).transform, b, true);
 		Transform shop = Go("shopPanel", c).transform;
 		foreach (string n in new[] { "tab_unit", "tab_heart", "tab_money", "tab_diamond", "tab_gear" }) Go(n, shop, typeof(Selectable));
 		List("ShopList", shop, Auto(Row<ShopItem>("ShopItem", 720, 150)), true);

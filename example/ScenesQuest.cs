@@ -36,9 +36,9 @@ public static partial class Scenes {
 		q.stateText = T("stateText", c);
 		q.gameEndPanel = Auto(C<GameEndPanel>("GameEndPanel", c));
 		q.pausePanel = Off(Go("pausePanel", c));
-		T("Text", q.pausePanel.transform, "Pause");
+		L("Text", q.pausePanel.transform, "ポーズ");
 		q.tutorialPanel = Off(Go("tutorialPanel", c));
-		T("Text", q.tutorialPanel.transform, "How to play: tap and flick to chain slashes");
+		L("Text", q.tutorialPanel.transform, "遊び方");
 		q.reviewPanel = Off(Go("reviewPanel", c));
 		q.hitEffect = new[] { "hit1", "hit2", "enemy2", "dustYellow" }.Select(n => Host.Prefab(n).AddComponent<ParticleSystem>()).ToArray();
 		GameObject text = Host.Prefab("DamageText");

@@ -36,6 +36,9 @@ public class TitleMenuTests {
 
 	static string Row(string list, int k, string child = "main/itemName") => Program.Row(list, k).transform.Find(child).GetComponent<Text>().text;
 
+	// the gear of the rows that show the worn mark
+	static BagGear[] Marked() => At("Menu/Canvas/itemListPanel/GearList").GetComponentsInChildren<GearItem>().Where(g => g.data != null && g.equipMark.activeInHierarchy).Select(g => g.data).ToArray();
+
 	[Fact]
 	public void TitleAppliesTheSavedLanguageShowsTheDownNumErrorAndFadesToTheMenu() {
 		Fresh();
@@ -192,8 +195,10 @@ public class TitleMenuTests {
 		}
 		Host.Seconds(1);
 		Assert.False(At("Menu/CanvasPopup/sortPanel").gameObject.activeSelf);
+		Assert.Equal(new[] { mc.playerStatus.weapon }, Marked());
 		Do("row " + list + " 0 OnSelect");
 		Assert.Equal("120", Stat(1));
+		Assert.Equal(new[] { mc.playerStatus.weapon }, Marked());
 		Assert.Equal(mc.bag.weapon.Find(g => g.baseId == 404).id, M.Load<string>("weapon"));
 		Do("click /Menu ShowItems armor");
 		Do("row " + list + " 0 OnSelect");
@@ -207,6 +212,7 @@ public class TitleMenuTests {
 		Do("row " + list + " 1 OnSelect");
 		Assert.Equal("23", Stat(2));
 		Assert.Equal(mc.bag.shield[0].id, M.Load<string>("shield"));
+		Assert.Equal(new[] { mc.bag.shield[0] }, Marked());
 		Do("row " + list + " 0 OnSelect");
 		Assert.Equal("20", Stat(2));
 		Assert.Equal("", M.Load<string>("shield"));

@@ -73,10 +73,12 @@ namespace UnityEngine
 		double start;
 		public bool isPlaying => playing && !paused && clip != null && (loop || Time.rt - start < clip.length);
 		public static readonly List<string> played = new List<string>();
-		public void Play() { playing = true; paused = false; start = Time.rt; if (clip != null) played.Add(clip.name); }
+		public void Play() { playing = true; paused = false; start = Time.rt; if (clip != null) Played(clip.name); }
 		public void Stop() => playing = false;
 		public void Pause() => paused = true;
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1) => played.Add(clip.name);
+		public void PlayOneShot(AudioClip clip, float volumeScale = 1) => Played(clip.name);
+		// no speaker here: each sound is recorded and written to the log
+		static void Played(string name) { played.Add(name); Debug.Log("sound " + name); }
 	}
 
 	public static class GUI

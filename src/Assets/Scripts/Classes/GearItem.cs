@@ -48,8 +48,17 @@ public class GearItem : MonoBehaviour, IItem {
 		for (int i = 0; i < data.addType.Count; i++) lines.Add(M.StatusValue(data.addType[i], data.addValue[i]));
 		for (int i = 0; i < data.fixType.Count; i++) lines.Add("◆" + M.StatusValue(data.fixType[i], data.fixValue[i]));
 		options.text = string.Join("\n", lines.ToArray());
-		equipMark.SetActive(menuController != null && M.EquipThis(menuController.playerStatus, data.id));
 		lockMark.SetActive(data.locked);
+		Update();
+	}
+
+	// 装備中マークは今の装備に合わせる（空の行は自分の種類の枠が空の時だけ）
+	void Update() {
+		if (data == null) return;
+		PlayerStatus s = menuController != null ? menuController.playerStatus : null;
+		string type = M.master.gear.Find(d => d.id == data.baseId).type;
+		string worn = s == null ? null : type == "weapon" ? s.weaponId() : type == "armor" ? s.armorId() : type == "shield" ? s.shieldId() : s.wingId();
+		equipMark.SetActive(worn == data.id);
 	}
 
 	// 装備する（合成の素材選択中は素材に）
