@@ -51,8 +51,9 @@ public static class Program {
 			break;
 		case "type": // an input field, or a Text read as one (the text child of a field in Unity)
 			GameObject at = Find(a[1]);
-			if (at.GetComponent<InputField>() != null) at.GetComponent<InputField>().text = Rest(line, 2) ?? "";
-			else at.GetComponent<Text>().text = Rest(line, 2) ?? "";
+			string typed = Rest(line, 2) ?? "";
+			if (at.GetComponent<InputField>() != null) at.GetComponent<InputField>().text = typed;
+			else at.GetComponent<Text>().text = typed;
 			break;
 		case "slide":
 			Find(a[1]).GetComponent<Slider>().value = Num(a[2]);

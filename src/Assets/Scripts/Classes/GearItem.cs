@@ -17,6 +17,7 @@ public class GearItem : MonoBehaviour, IItem {
 	public BagGear data;
 
 	private int indexInAll;
+	private string gearType;
 
 	void Awake () {
 		// クエストのパネルではMenuControllerは無い
@@ -41,6 +42,7 @@ public class GearItem : MonoBehaviour, IItem {
 		main.SetActive(data != null);
 		if (data == null) return;
 		Master.GEAR gear = M.master.gear.Find(d => d.id == data.baseId);
+		gearType = gear.type;
 		itemName.text = M.Str(gear.name);
 		status.text = gear.type == "weapon" ? M.StatusValue("atk", data.atk) : M.StatusValue("def", data.def);
 		plus.text = data.plus > 0 ? "+" + data.plus : string.Empty;
@@ -56,8 +58,7 @@ public class GearItem : MonoBehaviour, IItem {
 	void Update() {
 		if (data == null) return;
 		PlayerStatus s = menuController != null ? menuController.playerStatus : null;
-		string type = M.master.gear.Find(d => d.id == data.baseId).type;
-		string worn = s == null ? null : type == "weapon" ? s.weaponId() : type == "armor" ? s.armorId() : type == "shield" ? s.shieldId() : s.wingId();
+		string worn = s == null ? null : gearType == "weapon" ? s.weaponId() : gearType == "armor" ? s.armorId() : gearType == "shield" ? s.shieldId() : s.wingId();
 		equipMark.SetActive(worn == data.id);
 	}
 
