@@ -39,8 +39,11 @@ public static class Program {
 		case "wait": // a 1 ms nap a frame lets network replies arrive as in real play
 			Action nap = () => System.Threading.Thread.Sleep(1);
 			EngineLoop.AnimationStep += nap;
-			Host.Seconds(Num(a[1]));
-			EngineLoop.AnimationStep -= nap;
+			try {
+				Host.Seconds(Num(a[1]));
+			} finally {
+				EngineLoop.AnimationStep -= nap;
+			}
 			break;
 		case "click":
 			if (a.Length > 4) Call(Find(a[1]), a[2], a.Skip(3).ToArray());

@@ -157,7 +157,7 @@ public static partial class Scenes {
 
 	// The slash hit box (and the shield's for a shield attack) is on from `on` (just after the first onSwing filled its SlashData) to `off` only.
 	static AnimationClip Clip(string name, float length, WrapMode mode, float on = 0, float off = 0, bool shield = false) {
-		AnimationClip c = new AnimationClip { name = name, length = length, wrapMode = mode };
+		AnimationClip c = new AnimationClip { name = name, length = length, wrapMode = mode, legacy = true };
 		AnimationCurve swing = new AnimationCurve(new Keyframe(0, 0), new Keyframe(on, off > on ? 1 : 0), new Keyframe(off, 0));
 		c.SetCurve("slash", typeof(BoxCollider2D), "m_Enabled", swing);
 		if (name != "fx") c.SetCurve(Shield, typeof(BoxCollider2D), "m_Enabled", shield ? swing : new AnimationCurve(new Keyframe(0, 0)));

@@ -23,6 +23,8 @@ public class MasterDataTests {
 		Assert.Equal(0, M.DropRateFromDropRank(1, 6));
 		for (int i = 0; i < 200; i++) Assert.Equal(0, M.CalcGearDrop(Quest(101, 0)));
 		for (int i = 0; i < 200; i++) Assert.Contains(M.CalcGearDrop(Quest(101, 100)), new[] { 400, 1601 });
+		// no enemy wearing gear: nothing drops
+		Assert.Equal(0, M.CalcGearDrop(new Master.QUEST { enemy = new int[4], dropRate = 100 }));
 		// quest 103: enemies 1, 2 and boss 5 wear ranks 1 (400, 1601, 5601), 2 (3602), 4 (403, 3604), 5 (404): weights 100, 50, 8, 3
 		var byRank = new Dictionary<int, int>();
 		for (int i = 0; i < 1610; i++) {

@@ -89,6 +89,17 @@ public class QuestBattleTests {
 		Assert.Empty(Host.Errors);
 		Quest(103);
 		Assert.False(q.tutorialPanel.activeSelf);
+		// an enemy with no face (0) is pooled with none
+		Master.ENEMY one = M.master.enemy.Find(x => x.id == 1);
+		int face = one.face;
+		one.face = 0;
+		try {
+			Quest(101);
+		} finally {
+			one.face = face;
+		}
+		Assert.Equal("", Enemies()[0].character.face);
+		Assert.Empty(Host.Errors);
 	}
 
 	[Fact]
@@ -172,6 +183,15 @@ public class QuestBattleTests {
 		Tap();
 		Host.Seconds(0.5f);
 		Assert.Single(two.Where((o, i) => o.character.status.hp < hp0[i]));
+		// a swing event with no attack under way empties both hit boxes' data, the shield's box kept
+		Host.Seconds(2);
+		animationController ac = me.GetComponentInChildren<animationController>();
+		ac.SendMessage("onSwing", 0);
+		Assert.Null(ac.slashData.data);
+		Assert.Null(ac.shieldSlashData.data);
+		// a damage or death animation empties the attack queue: an overwriting input after it is queued
+		me.CrossFade("anim_damage");
+		me.AddAttackQue(1, "anim_attack_1", "", true);
 		Assert.Empty(Host.Errors);
 	}
 

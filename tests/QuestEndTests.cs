@@ -135,6 +135,21 @@ public class QuestEndTests {
 		Assert.True(Q.gameEndPanel.gameObject.activeSelf);
 		Assert.Equal("+" + s.money, Q.gameEndPanel.moneyText.text);
 		Assert.Empty(Host.Errors);
+
+		// the boss alone, and the player dies: nothing is earned
+		Master.QUEST boss = M.master.quest.Find(x => x.id == 103);
+		int[] num = boss.enemyNum;
+		boss.enemyNum = new int[4];
+		try {
+			Begin(103);
+			Host.Seconds(2);
+			Q.selfCharacter.character.status.hp = 1;
+			Wait(() => Q.status != "play", 60);
+		} finally {
+			boss.enemyNum = num;
+		}
+		Assert.Equal("gameover", Q.status);
+		Assert.Equal((0, 0), (Saved.money, Saved.exp));
 	}
 
 	// Job 7: the end panel's buttons: video ad, share, next stage, restart (not when short; no next after the last quest), home.
@@ -184,8 +199,10 @@ public class QuestEndTests {
 		Assert.False(Q.gameEndPanel.retryButton.interactable);
 		reports.Clear();
 		Q.Restart();
+		Q.StartNextStage();
 		Host.Seconds(2);
 		Assert.Equal("clear", Q.status);
+		Assert.True(Q.gameEndPanel.gameObject.activeSelf);
 		Assert.DoesNotContain("scene quest", reports);
 		Assert.Equal(2, Saved.stamina);
 		Assert.Empty(Host.Errors);

@@ -217,6 +217,13 @@ public class TitleMenuTests {
 		Assert.Equal("20", Stat(2));
 		Assert.Equal("", M.Load<string>("shield"));
 		Assert.Equal("", mc.playerStatus.shieldId());
+		// with the empty shield in the list: it stays first, the shields by their defence
+		foreach (int id in new[] { 1603, 1602 }) Do("click /Menu AddTestItem " + id);
+		Do("click /Menu ShowItems shield");
+		Do("click /Menu SortItemsDown def");
+		Assert.Equal(new[] { "empty", "shield_03", "shield_02", "shield_01" }, Enumerable.Range(0, 4).Select(k => Row(list, k)));
+		Do("click /Menu SortItemsUp def");
+		Assert.Equal(new[] { "empty", "shield_01", "shield_02", "shield_03" }, Enumerable.Range(0, 4).Select(k => Row(list, k)));
 		Assert.Empty(Host.Errors);
 	}
 

@@ -534,6 +534,7 @@ public class Fading : MonoBehaviour
     }
 	public float BeginFade (int direction)
 	{
+		isEnabled = true;
 		index = 0;
 		fadeDir = direction;
 		return fadeTime;

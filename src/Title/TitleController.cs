@@ -97,8 +97,8 @@ public class TitleController : MonoBehaviour {
 			
 			Dictionary<string,object> jsonDict = MiniJSON.Json.Deserialize(www.text) as Dictionary<string,object>;
 			
-			if(jsonDict ["result"].ToString() != "ok"){
-				resultText.text = M.Str(jsonDict["result"].ToString());
+			if(jsonDict == null || !jsonDict.ContainsKey("result") || jsonDict ["result"].ToString() != "ok"){
+				resultText.text = M.Str(jsonDict == null || !jsonDict.ContainsKey("result") ? "ダウンロードエラー" : jsonDict["result"].ToString());
 				Sound.Instance.PlaySE("error");
 				yield break;
 			}

@@ -72,7 +72,7 @@ public class animationController : MonoBehaviour {
 		Master.ATTACK attackData = impl.currentAttackData();
 		if(attackData == null){
 			slashData.data = null;
-			shieldSlashData = null;
+			shieldSlashData.data = null;
 			Log.p("onSwing no attack data");
 			return;
 		}

@@ -39,14 +39,15 @@ namespace UnityEngine {
 	public class AnimationClip : Object {
 		public float length;
 		public WrapMode wrapMode;
+		public bool legacy;
 		internal List<AnimationEvent> events = new List<AnimationEvent>();
 		internal List<(string path, Type type, AnimationCurve curve)> curves = new List<(string, Type, AnimationCurve)>();
 		public void AddEvent(AnimationEvent e) {
 			events.Add(e);
 		}
-		// Only "m_Enabled" of a Behaviour (e.g. a Collider2D) is animated.
+		// Only "m_Enabled" of a Behaviour (e.g. a Collider2D) is animated; at runtime only a legacy clip takes curves.
 		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) {
-			if(propertyName == "m_Enabled") curves.Add((relativePath, type, curve));
+			if(legacy && propertyName == "m_Enabled") curves.Add((relativePath, type, curve));
 		}
 	}
 
@@ -100,6 +101,10 @@ namespace UnityEngine {
 		}
 
 		public void AddClip(AnimationClip c, string newName) {
+			if(!c.legacy) {
+				Debug.LogWarning("The AnimationClip '" + c.name + "' used by the Animation component must be marked as Legacy.");
+				return;
+			}
 			clips.Add(c);
 			clipNames.Add(newName);
 			if(states != null) states.Add(NewState(c, newName));

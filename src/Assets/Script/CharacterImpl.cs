@@ -131,7 +131,7 @@ public class CharacterImpl:MonoBehaviour {
 		if (isIdle || fadingToIdle || justMode == "playNow") {
 			DoNextAttack (true, nextAnim, atkID);
 		} else {
-			if (overwrite) {
+			if (overwrite && attackIDQueue.Count > 0) {
 				attackIDQueue.RemoveAt (attackIDQueue.Count - 1);
 				animQueue.RemoveAt (animQueue.Count - 1);
 			}
@@ -374,7 +374,7 @@ public class CharacterImpl:MonoBehaviour {
 		// 合成する必要がある関数のメンバ変数更新
 		if (type == "unit") {
 			unit = names [0];
-			face = names [2];
+			face = name == string.Empty ? string.Empty : names [2];
 		}
 		if (type == "armor") {
 			armor = name;

@@ -64,7 +64,7 @@ public class ComboItem : MonoBehaviour,IItem
 		foreach (string input in this.data) {
 			if (input == "no")
 				continue;
-			string fileName = input == "tap" ? "circle" : "up";
+			string fileName = input == "tap" || input == "TAP" ? "circle" : "up";
 			GameObject go = new GameObject ("temp");
 			Image img = go.AddComponent<Image> ();
 			img.preserveAspect = true;

@@ -102,7 +102,7 @@ public class ScrollList : MonoBehaviour, IEndDragHandler, IDragHandler {
 		// # この数でページを追加するよ
 		this.screens = maxNum;
 
-		if(screens > 0) {
+		if(screens > 1) {
 			points = new float[screens];
 
 			stepSize = 1f / (screens - 1);
@@ -251,7 +251,7 @@ public class ScrollList : MonoBehaviour, IEndDragHandler, IDragHandler {
 	 * scrollの挙動繰り上げ
 	 */
 	public void OnEndDrag(PointerEventData data) {
-		int nearestIndex = FindNearest(scroll.horizontalNormalizedPosition, points);
+		int nearestIndex = FindNearest(isVertical ? scroll.verticalNormalizedPosition : scroll.horizontalNormalizedPosition, points);
 
 		if(nearestIndex == dragStartNearest) {
 			if(scroll.velocity.sqrMagnitude > inertiaCutoffMagnitude * inertiaCutoffMagnitude) {
@@ -277,7 +277,7 @@ public class ScrollList : MonoBehaviour, IEndDragHandler, IDragHandler {
 
 	public void OnDrag(PointerEventData data) {
 		if(dragInit) {
-			dragStartNearest = FindNearest(scroll.horizontalNormalizedPosition, points);
+			dragStartNearest = FindNearest(isVertical ? scroll.verticalNormalizedPosition : scroll.horizontalNormalizedPosition, points);
 			dragInit = false;
 		}
 		LerpH = false;

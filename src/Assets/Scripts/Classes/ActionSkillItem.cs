@@ -99,7 +99,7 @@ public class ActionSkillItem : MonoBehaviour, IItem {
 		if (!menuController.attackSkillInputs.ContainsKey(data.id)) return;
 		foreach (var item in menuController.attackSkillInputs[data.id]) {
 			if (item == "no") continue;
-			var type = item == "tap" ? "circle" : "up";
+			var type = item == "tap" || item == "TAP" ? "circle" : "up";
 			var i = Instantiate(historyItem).GetComponent<Image>();
 			i.transform.localRotation = Quaternion.Euler(
 				0, 0,

@@ -358,6 +358,7 @@ public class QuestController : MonoBehaviour
             if (enemy.character.transform.localPosition.y < -100){
                 if(status == "gameover" || status == "clear"){
                     enemyList.Remove(enemy.transform);
+                    i--;
                     Destroy(enemy.gameObject);
                 }else{
                     enemy.character.transform.SetLocalPosition(0, 0.43f, 0);
@@ -477,7 +478,7 @@ public class QuestController : MonoBehaviour
 		} ,0.3f));
 		if (status == "gameover") {
             var questDat = M.master.quest.Find(d => d.id == M.currentQuestID);
-            var nokorimashita = (float)(questData.enemyNum[0] + questData.enemyNum[1] + questData.enemyNum[2] + questData.enemyNum[3] + enemyList.Count ) / (float)(questDat.enemyNum[0] + questDat.enemyNum[1] + questDat.enemyNum[2] + questDat.enemyNum[3]);
+            var nokorimashita = (float)(questData.enemyNum[0] + questData.enemyNum[1] + questData.enemyNum[2] + questData.enemyNum[3] + enemyList.Count ) / Mathf.Max(1f, questDat.enemyNum[0] + questDat.enemyNum[1] + questDat.enemyNum[2] + questDat.enemyNum[3]);
             money = (int)(money *  (1 - nokorimashita) * 0.6 );
             exp = (int)(exp * (1 - nokorimashita) * 0.2);
             gameoverImage.gameObject.SetActive(true);
@@ -537,12 +538,12 @@ public class QuestController : MonoBehaviour
     }
 
     public void StartNextStage() {
-        Sound.Instance.StopBGM();
-        gameEndPanel.gameObject.SetActive(false);
-        status = "changingScene";
         var index = M.master.quest.FindIndex(d => d.id == questData.id);
         var questDat = M.master.quest[index + 1];
         if (playerStatus.stamina < questDat.stamina) return;
+        Sound.Instance.StopBGM();
+        gameEndPanel.gameObject.SetActive(false);
+        status = "changingScene";
         playerStatus.UseStamina(questDat.stamina);
         M.currentQuestID = questDat.id;
         M.Save("playerStatus", playerStatus);
@@ -594,7 +595,7 @@ public class QuestController : MonoBehaviour
 	}
 
     public void Stop() {
-        if (status == "tutorial")return;
+        if (status == "tutorial" || status == "pause")return;
         Time.timeScale = 0;
         prevStatus = status;
         status = "pause";

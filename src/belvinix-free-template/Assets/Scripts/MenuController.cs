@@ -596,19 +596,19 @@ public class MenuController : MonoBehaviour
 		switch (type)
 		{
 			case "atk":
-				items.Sort((a, b) => a.baseId < 10 ? -1 : a.atk == b.atk ? a.id.CompareTo(b.id) * direction : a.atk < b.atk ? direction : -direction);
+				items.Sort((a, b) => a.baseId < 10 || b.baseId < 10 ? (b.baseId < 10).CompareTo(a.baseId < 10) : a.atk == b.atk ? a.id.CompareTo(b.id) * direction : a.atk < b.atk ? direction : -direction);
 				break;
 			case "def":
-				items.Sort((a, b) => a.baseId < 10 ? -1 : a.def == b.def ? a.id.CompareTo(b.id) * direction : a.def < b.def ? direction : -direction);
+				items.Sort((a, b) => a.baseId < 10 || b.baseId < 10 ? (b.baseId < 10).CompareTo(a.baseId < 10) : a.def == b.def ? a.id.CompareTo(b.id) * direction : a.def < b.def ? direction : -direction);
 				break;
 			case "new":
-				items.Sort((a, b) => a.baseId < 10 ? -1 : a.id.CompareTo(b.id) * direction);
+				items.Sort((a, b) => a.baseId < 10 || b.baseId < 10 ? (b.baseId < 10).CompareTo(a.baseId < 10) : a.id.CompareTo(b.id) * direction);
 				break;
 			case "baseId":
-				items.Sort((a, b) => a.baseId < 10 ? -1 : a.baseId == b.baseId ? a.id.CompareTo(b.id) * direction : a.baseId < b.baseId ? direction : -direction);
+				items.Sort((a, b) => a.baseId < 10 || b.baseId < 10 ? (b.baseId < 10).CompareTo(a.baseId < 10) : a.baseId == b.baseId ? a.id.CompareTo(b.id) * direction : a.baseId < b.baseId ? direction : -direction);
 				break;
 			case "plus":
-				items.Sort((a, b) => a.baseId < 10 ? -1 : a.plus == b.plus ? a.id.CompareTo(b.id) * direction : a.plus < b.plus ? direction : -direction);
+				items.Sort((a, b) => a.baseId < 10 || b.baseId < 10 ? (b.baseId < 10).CompareTo(a.baseId < 10) : a.plus == b.plus ? a.id.CompareTo(b.id) * direction : a.plus < b.plus ? direction : -direction);
 				break;
 		}
 
@@ -1050,7 +1050,7 @@ public class MenuController : MonoBehaviour
 
 	public void CheckQuestDrop()
 	{
-		M.CalcGearDrop(M.master.quest[UnityEngine.Random.Range(0, M.master.quest.Count - 1)]);
+		M.CalcGearDrop(M.master.quest[UnityEngine.Random.Range(0, M.master.quest.Count)]);
 	}
 
 	public void BuyBodySkill(string type)
@@ -1357,7 +1357,7 @@ public class MenuController : MonoBehaviour
 
 	public void ShareMenuImage()
 	{
-		Sound.Instance.PlayBGM("button", true);
+		Sound.Instance.PlaySE("button");
 		File.Delete(Application.persistentDataPath + "/" + M.menuImagePath);
 		Application.CaptureScreenshot(M.menuImagePath);
 
@@ -1384,9 +1384,9 @@ public class MenuController : MonoBehaviour
 		}
 
 		var jsonDict = Json.Deserialize(web.text) as Dictionary<string, object>;
-		if (jsonDict["result"].ToString() != "ok")
+		if (jsonDict == null || !jsonDict.ContainsKey("result") || jsonDict["result"].ToString() != "ok")
 		{
-			backupText.text = "error : " + M.Str(jsonDict["result"].ToString());
+			backupText.text = "error : " + M.Str(jsonDict == null || !jsonDict.ContainsKey("result") ? web.text : jsonDict["result"].ToString());
 			Sound.Instance.PlaySE("error");
 			yield break;
 		}

@@ -277,6 +277,7 @@ public class M : object {
 		}
 		// 選択したdropRankに1致する装備の中から1つ選択
 		List<int> gearList2 = gearList.FindAll(d=>master.gear.Find(g=>g.id==d).dropRank==dropRank);
+		if(gearList2.Count == 0) return 0;
 		int dropID = gearList2[Random.Range (0, gearList2.Count)];
 		Log.p("------ドロップ○-----  quest:" + questData.id + "  " + dropID + "  " + master.gear.Find(g=>g.id==dropID).name);
 		return(dropID);
