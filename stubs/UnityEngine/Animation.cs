@@ -45,9 +45,9 @@ namespace UnityEngine {
 		public void AddEvent(AnimationEvent e) {
 			events.Add(e);
 		}
-		// Only "m_Enabled" of a Behaviour (e.g. a Collider2D) is animated; at runtime only a legacy clip takes curves.
+		// Only "m_Enabled" of a Behaviour (e.g. a Collider2D) is animated.
 		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) {
-			if(legacy && propertyName == "m_Enabled") curves.Add((relativePath, type, curve));
+			if(propertyName == "m_Enabled") curves.Add((relativePath, type, curve));
 		}
 	}
 
