@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The menu's jobs from mixing to leaving, played through the menu scene as the example builds it.
+// The menu from mixing to leaving, played through the menu scene as the example builds it.
 public class MenuShopTests {
 	MenuController menu;
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The battle (issue 9, jobs 1-4), played in the quest scene as the example builds it, reached after a first launch of the menu.
+// The battle, played in the quest scene as the example builds it, reached after a first launch of the menu.
 public class QuestBattleTests {
 	QuestController q;
 	SelfController self;

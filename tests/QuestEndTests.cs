@@ -7,7 +7,7 @@ using TouchScript.Gestures;
 using UnityEngine;
 using Xunit;
 
-// The end of a quest (issue 9, jobs 5-8): clear, game over, the end panel and pause, through the scenes as the example builds them.
+// The end of a quest: clear, game over, the end panel and pause, through the scenes as the example builds them.
 public class QuestEndTests {
 	static readonly List<string> reports = new List<string>();
 	static QuestEndTests() { Host.Report += reports.Add; }
@@ -57,7 +57,7 @@ public class QuestEndTests {
 		for (float t = 0; t < max && !until(); t += 0.1f) Host.Seconds(0.1f);
 	}
 
-	// Job 5: rewards, the cleared list, the drop into the bag (seed 8 drops), the panel after 1.5 s; a later clear; 40 clears at 0 stamina: the interstitial and the review dialog.
+	// Rewards, the cleared list, the drop into the bag (seed 8 drops), the panel after 1.5 s; a later clear; 40 clears at 0 stamina: the interstitial and the review dialog.
 	[Fact]
 	public void AClearRewardsSavesAndShowsTheEndPanel() {
 		Begin(101);
@@ -109,7 +109,7 @@ public class QuestEndTests {
 		Assert.Empty(Host.Errors);
 	}
 
-	// Job 6: the player's hp at 0 with 2 of 3 enemies left: the death animation, money ×1/3×0.6 and exp ×1/3×0.2, the panel.
+	// The player's hp at 0 with 2 of 3 enemies left: the death animation, money ×1/3×0.6 and exp ×1/3×0.2, the panel.
 	[Fact]
 	public void GameOverCutsTheRewardsByTheEnemiesLeft() {
 		Begin(101);
@@ -152,7 +152,7 @@ public class QuestEndTests {
 		Assert.Equal((0, 0), (Saved.money, Saved.exp));
 	}
 
-	// Job 7: the end panel's buttons: video ad, share, next stage, restart (not when short; no next after the last quest), home.
+	// The end panel's buttons: video ad, share, next stage, restart (not when short; no next after the last quest), home.
 	[Fact]
 	public void TheEndPanelButtonsWork() {
 		Begin(101);
@@ -208,7 +208,7 @@ public class QuestEndTests {
 		Assert.Empty(Host.Errors);
 	}
 
-	// Job 8: Stop and Resume; the app going to the background during play and after the end; SetFPS.
+	// Stop and Resume; the app going to the background during play and after the end; SetFPS.
 	[Fact]
 	public void PauseStopsTimeUntilResumed() {
 		Begin(101);

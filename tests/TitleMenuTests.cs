@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The title and the menu's jobs, played through the example's actions on the scenes it builds.
+// The title and the menu, played through the example's actions on the scenes it builds.
 public class TitleMenuTests {
 	static void Fresh() {
 		SceneTests.Fresh();

@@ -10,7 +10,7 @@ public class ES2Value<T> : ES2Type {
 	public override void Write(object data, ES2Writer writer){ write(writer.writer, (T)data); }
 	public override object Read(ES2Reader reader){ return read(reader.reader); }
 }
-// Assets and components: no job saves them.
+// Assets and components: the game saves none of them.
 public class ES2Unsaved : ES2Type {
 	public ES2Unsaved(Type type) : base(type){}
 	public override void Write(object data, ES2Writer writer){ throw new NotSupportedException(type.Name); }
