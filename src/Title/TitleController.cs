@@ -54,7 +54,7 @@ public class TitleController : MonoBehaviour {
 	public void OpenDownloadPanel(){
 		downloadPanel.SetActive(true);
 		downloadPanel.transform.SetLocalScale(0,0,1);
-		iTween.ScaleTo(downloadPanel,(Vector2)(Vector2.one),0.5f);
+		iTween.ScaleTo(downloadPanel,Vector2.one,0.5f);
 	}
 
 	public void DownloadSaveData(){
@@ -75,7 +75,7 @@ public class TitleController : MonoBehaviour {
 	}
 
 	IEnumerator DownloadSaveDataMain(string backupID){
-		using(WWW www = new WWW("http://203.0.113.10/slash/ES2.php?filename=" + backupID + "&mode=download")){
+		using(WWW www = new WWW(M.saveURL + "?filename=" + backupID + "&mode=download")){
 			yield return www;
 			
 			if(!string.IsNullOrEmpty(www.error)){

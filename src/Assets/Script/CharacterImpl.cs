@@ -94,7 +94,7 @@ public class CharacterImpl:MonoBehaviour {
 		bodyHitSE = data.bodyHitSE;
 		rb.mass = data.mass * (isBoss ? 1.5f : 1f);
 		UpdateTextures("unit", data.face==0 ? string.Empty  : M.master.unit.Find((Master.UNIT g) => (g.id == data.face)).name);
-		UpdateTextures("weapon", data.weapon==0 ? string.Empty : M.master.gear.Find(delegate(Master.GEAR g){return  g.id == data.weapon;}).name);
+		UpdateTextures("weapon", data.weapon==0 ? string.Empty : M.master.gear.Find((Master.GEAR g) => (g.id == data.weapon)).name);
 		UpdateTextures("armor", data.armor==0 ? string.Empty : M.master.gear.Find((Master.GEAR g) => (g.id == data.armor)).name);
 		UpdateTextures("shield", data.shield==0 ? string.Empty : M.master.gear.Find((Master.GEAR g) => (g.id == data.shield)).name);
 		UpdateTextures("wing", data.wing==0 ? string.Empty : M.master.gear.Find((Master.GEAR g) => (g.id == data.wing)).name);
@@ -323,7 +323,7 @@ public class CharacterImpl:MonoBehaviour {
 						clone.transform.SetParent (GameObject.FindGameObjectWithTag ("Canvas").transform, false);
 						clone.transform.SetSiblingIndex (0);
 						clone.transform.SetPosition (transform.position.x, transform.position.y + 1, 0);
-						clone.GetComponent<Rigidbody2D> ().AddForce (direction.normalized * (float)UnityEngine.Random.Range (100, 160));
+						clone.GetComponent<Rigidbody2D> ().AddForce (direction.normalized * UnityEngine.Random.Range (100, 160));
 						if (tag == "Player") {
 							clone.color = isCritical ? M.playerCriticalColor : M.playerDamageColor;
 						} else {

@@ -44,7 +44,7 @@ public class SelfController : MonoBehaviour {
 		for (int i = 0; i < character.attackDataList.Count; i++) {
 			// プレイヤーの設定ステージレベルを参照
 			character.attackDataList[i].damage =
-				M.getSkillDamage(character.attackDataList[i].damage, (playerStatus.attackLVList.ContainsKey(character.attackDataList[i].id)) ? (int)playerStatus.attackLVList[character.attackDataList[i].id] : 1);
+				M.getSkillDamage(character.attackDataList[i].damage, (playerStatus.attackLVList.ContainsKey(character.attackDataList[i].id)) ? playerStatus.attackLVList[character.attackDataList[i].id] : 1);
 		}
 
 		currentCombo = M.master.combo[0];

@@ -319,8 +319,8 @@ public class MenuController : MonoBehaviour
 				gettableAttackSkills.Clear();
 				attackSkillInputs.Clear();
 				searchedComboIds.Clear();
-				var atk1 = M.master.combo.Find(d => d.id == 101);
-				AddGettableAttack(atk1, new string[] { }, new int[] { }, "tap", true);
+				var firstCombo = M.master.combo.Find(d => d.id == 101);
+				AddGettableAttack(firstCombo, new string[] { }, new int[] { }, "tap", true);
 				actionSkillList.data = M.master.attack.FindAll(d => d.exp > 0).ToArray();
 				break;
 			case "bodySkill":

@@ -149,20 +149,20 @@ public class QuestController : MonoBehaviour
         var justFrame = selfCharacter.GetComponentInChildren<animationController>().justFrame;
         for (int i = 0; i < inputs.Length; i ++){
 			var nextCombo = M.master.combo.Find(d => d.id == comboIds[i]);
-			var nextCombo2 = M.master.combo.Find(d => d.id == justIds[i]);
+			var nextJustCombo = M.master.combo.Find(d => d.id == justIds[i]);
 			string filename = inputs[i] == "tap" ? "circle" : "up";
             if (selfCharacter.lastDir == inputs[i] && selfCharacter.nextInputFinished) {
                 if (selfCharacter.character.nextJustMode != "") {
                     inputableIcon[inputs[i]].sprite = Resources.Load<Sprite>("Texture/" + filename + "_just_fill");
                     inputableIcon[inputs[i]].color = Color.yellow;
-                } else if(justFrame && (justIds[i] > 0 && playerStatus.attackIdList.Contains(nextCombo2.attackId))){
+                } else if(justFrame && (justIds[i] > 0 && playerStatus.attackIdList.Contains(nextJustCombo.attackId))){
                     inputableIcon[inputs[i]].sprite = Resources.Load<Sprite>("Texture/" + filename + "_just_fill");
                     inputableIcon[inputs[i]].color = new Color(0.7f, 1, 1);
                 }else{
                     inputableIcon[inputs[i]].sprite = Resources.Load<Sprite>("Texture/" + filename + "_fill");
                     inputableIcon[inputs[i]].color = new Color(0.7f, 1, 1);
                 }
-            } else if (justFrame && (justIds[i] > 0 && playerStatus.attackIdList.Contains(nextCombo2.attackId))) {
+            } else if (justFrame && (justIds[i] > 0 && playerStatus.attackIdList.Contains(nextJustCombo.attackId))) {
                 inputableIcon[inputs[i]].sprite = Resources.Load<Sprite>("Texture/" + filename + "_just");
                 inputableIcon[inputs[i]].color = Color.yellow;
 			} else if (comboIds[i] > 0 && (playerStatus.attackIdList.Contains(nextCombo.attackId))) {
@@ -419,17 +419,17 @@ public class QuestController : MonoBehaviour
             Fill.color = new Color(0.5f,0.9f,0.5f);
             var Background = HPBar.transform.Find("Background").GetComponent<Image>();
             Background.color = new Color(0, 0.6f, 0.15f);
-        } else if((float)selfCharacter.character.status.hp / HPBar.maxValue < pinchRate) {
+        } else if(selfCharacter.character.status.hp / HPBar.maxValue < pinchRate) {
             // 危機になったときしかcolor書かない
-            if ((float)HPBar.value / HPBar.maxValue >= pinchRate) {
+            if (HPBar.value / HPBar.maxValue >= pinchRate) {
                 var Fill = HPBar.transform.Find("Fill Area/Fill").GetComponent<Image>();
                 Fill.color = new Color(1, 0.5f, 0.5f);
                 var Background = HPBar.transform.Find("Background").GetComponent<Image>();
                 Background.color = new Color(0.7f, 0f, 0);
             }
-        } else if ((float)selfCharacter.character.status.hp / HPBar.maxValue < dangerRate) {
+        } else if (selfCharacter.character.status.hp / HPBar.maxValue < dangerRate) {
             // 危機になったときしかcolor書かない
-            if ((float)HPBar.value / HPBar.maxValue >= dangerRate) {
+            if (HPBar.value / HPBar.maxValue >= dangerRate) {
                 var Fill = HPBar.transform.Find("Fill Area/Fill").GetComponent<Image>();
                 Fill.color = new Color(1, 1, 0.5f);
                 var Background = HPBar.transform.Find("Background").GetComponent<Image>();
@@ -477,8 +477,8 @@ public class QuestController : MonoBehaviour
 			Application.CaptureScreenshot(M.clearImagePath);
 		} ,0.3f));
 		if (status == "gameover") {
-            var questDat = M.master.quest.Find(d => d.id == M.currentQuestID);
-            var nokorimashita = (float)(questData.enemyNum[0] + questData.enemyNum[1] + questData.enemyNum[2] + questData.enemyNum[3] + enemyList.Count ) / Mathf.Max(1f, questDat.enemyNum[0] + questDat.enemyNum[1] + questDat.enemyNum[2] + questDat.enemyNum[3]);
+            var masterQuest = M.master.quest.Find(d => d.id == M.currentQuestID);
+            var nokorimashita = (float)(questData.enemyNum[0] + questData.enemyNum[1] + questData.enemyNum[2] + questData.enemyNum[3] + enemyList.Count ) / Mathf.Max(1f, masterQuest.enemyNum[0] + masterQuest.enemyNum[1] + masterQuest.enemyNum[2] + masterQuest.enemyNum[3]);
             money = (int)(money *  (1 - nokorimashita) * 0.6 );
             exp = (int)(exp * (1 - nokorimashita) * 0.2);
             gameoverImage.gameObject.SetActive(true);
@@ -539,13 +539,13 @@ public class QuestController : MonoBehaviour
 
     public void StartNextStage() {
         var index = M.master.quest.FindIndex(d => d.id == questData.id);
-        var questDat = M.master.quest[index + 1];
-        if (playerStatus.stamina < questDat.stamina) return;
+        var nextQuest = M.master.quest[index + 1];
+        if (playerStatus.stamina < nextQuest.stamina) return;
         Sound.Instance.StopBGM();
         gameEndPanel.gameObject.SetActive(false);
         status = "changingScene";
-        playerStatus.UseStamina(questDat.stamina);
-        M.currentQuestID = questDat.id;
+        playerStatus.UseStamina(nextQuest.stamina);
+        M.currentQuestID = nextQuest.id;
         M.Save("playerStatus", playerStatus);
         StartCoroutine(ChangeLevelSub("quest"));
     }
