@@ -24,19 +24,19 @@ public static partial class Scenes {
 		return g;
 	}
 
-	static T C<T>(string name, Transform parent) where T : Component {
+	static T New<T>(string name, Transform parent) where T : Component {
 		return (T)Go(name, parent, typeof(T)).GetComponent(typeof(T));
 	}
 
-	static Text T(string name, Transform parent, string text = "") {
-		Text t = C<Text>(name, parent);
+	static Text Label(string name, Transform parent, string text = "") {
+		Text t = New<Text>(name, parent);
 		t.text = text;
 		return t;
 	}
 
 	// A fixed label: its text is a lang key, registered as the scene does so that a change of language translates it.
-	static Text L(string name, Transform parent, string key) {
-		Text t = T(name, parent, key);
+	static Text LangLabel(string name, Transform parent, string key) {
+		Text t = Label(name, parent, key);
 		M.AddLocalizableText(t);
 		return t;
 	}
@@ -82,7 +82,7 @@ public static partial class Scenes {
 
 	static void Common() {
 		Go("ES2Init", null, typeof(ES2Init));
-		C<Fading>("Fading", null).fadeOutTexture = new Texture2D(4, 4);
+		New<Fading>("Fading", null).fadeOutTexture = new Texture2D(4, 4);
 		Go("EventSystem", null, typeof(EventSystem));
 	}
 
@@ -109,8 +109,8 @@ public static partial class Scenes {
 		Set(l, "itemPrefab", row.transform);
 		Set(l, "content", content);
 		if (!vertical) {
-			l.prevButton = C<Selectable>("prev", parent);
-			l.nextButton = C<Selectable>("next", parent);
+			l.prevButton = New<Selectable>("prev", parent);
+			l.nextButton = New<Selectable>("next", parent);
 		}
 		return l;
 	}
@@ -118,19 +118,19 @@ public static partial class Scenes {
 	static void Title() {
 		Common();
 		Transform c = Canvas(null);
-		TitleController tc = C<TitleController>("Title", null);
+		TitleController tc = New<TitleController>("Title", null);
 		GameObject fx = Host.Prefab("TouchEffect");
 		fx.AddComponent<ParticleSystem>();
 		GameObject start = Go("StartButton", c, typeof(Selectable), typeof(Button));
 		start.GetComponent<Button>().effectToPlay = fx.transform;
-		L("Text", start.transform, "スタート");
-		L("Text", Go("DownloadButton", c, typeof(Selectable)).transform, "バックアップ復元");
-		tc.errorText = T("errorText", c);
+		LangLabel("Text", start.transform, "スタート");
+		LangLabel("Text", Go("DownloadButton", c, typeof(Selectable)).transform, "バックアップ復元");
+		tc.errorText = Label("errorText", c);
 		Transform p = (tc.downloadPanel = Go("downloadPanel", c)).transform;
-		tc.downloadKey1 = C<InputField>("key1", p);
-		tc.downloadKey2 = C<InputField>("key2", p);
-		tc.downloadKey3 = C<InputField>("key3", p);
-		tc.resultText = T("resultText", p);
-		L("Text", Go("DownloadButton", p, typeof(Selectable)).transform, "ダウンロード");
+		tc.downloadKey1 = New<InputField>("key1", p);
+		tc.downloadKey2 = New<InputField>("key2", p);
+		tc.downloadKey3 = New<InputField>("key3", p);
+		tc.resultText = Label("resultText", p);
+		LangLabel("Text", Go("DownloadButton", p, typeof(Selectable)).transform, "ダウンロード");
 	}
 }

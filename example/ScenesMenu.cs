@@ -8,10 +8,10 @@ public static partial class Scenes {
 		root.tag = "GameController";
 		MenuController mc = root.AddComponent<MenuController>();
 		Transform c = Canvas(root.transform), pop = Go("CanvasPopup", root.transform).transform;
-		foreach (string n in new[] { "Stamina", "Exp", "Money", "Diamond" }) T(n + "Text", Go(n, c).transform);
-		mc.statusLabel = L("statusLabel", c, "ステータス項目");
-		mc.statusText = T("statusText", c);
-		mc.testText = T("testText", c);
+		foreach (string n in new[] { "Stamina", "Exp", "Money", "Diamond" }) Label(n + "Text", Go(n, c).transform);
+		mc.statusLabel = LangLabel("statusLabel", c, "ステータス項目");
+		mc.statusText = Label("statusText", c);
+		mc.testText = Label("testText", c);
 
 		List("QuestList", Go("questPanel", c).transform, QuestRow(), false);
 		Transform items = Go("itemListPanel", c).transform;
@@ -30,30 +30,30 @@ public static partial class Scenes {
 		foreach (string n in new[] { "tab_unit", "tab_heart", "tab_money", "tab_diamond", "tab_gear" }) Go(n, shop, typeof(Selectable));
 		List("ShopList", shop, Auto(Row<ShopItem>("ShopItem", 720, 150)), true);
 		Transform debug = Go("AddItem", Off(Go("Debug", c)).transform).transform;
-		T("itemType", debug, "atk");
-		T("itemValue", debug, "10");
+		Label("itemType", debug, "atk");
+		Label("itemValue", debug, "10");
 
 		Transform detail = Off(Go("DetailItem", pop)).transform;
-		Auto(C<GearItem>("GearDetailBase", detail));
-		Auto(C<GearItem>("GearDetailAdd", detail));
+		Auto(New<GearItem>("GearDetailBase", detail));
+		Auto(New<GearItem>("GearDetailAdd", detail));
 		Transform menu = Off(Go("DetailMenu", pop)).transform;
-		T("price", Go("SellButton", menu, typeof(Selectable)).transform);
+		Label("price", Go("SellButton", menu, typeof(Selectable)).transform);
 		Transform lb = Go("LockButton", menu, typeof(Selectable)).transform;
 		Go("LockedImage", lb, typeof(Image));
 		Go("UnlockedImage", lb, typeof(Image));
-		T("Text", lb);
-		T("Text", Go("SellLock", menu).transform);
+		Label("Text", lb);
+		Label("Text", Go("SellLock", menu).transform);
 		Transform mix = Off(Go("MixResult", pop)).transform;
-		Auto(C<GearItem>("GearDetailMixResult", mix));
+		Auto(New<GearItem>("GearDetailMixResult", mix));
 		Go("GoButton", mix, typeof(Selectable));
 		Go("coin", mix, typeof(Image));
 		Go("diamond", mix, typeof(Image));
-		T("TextCost", mix);
+		Label("TextCost", mix);
 		Off(Go("sortPanel", pop));
 		Transform set = Off(Go("settingPanel", pop)).transform;
-		T("backupText", set);
-		C<Slider>("BGMSlider", set).onValueChanged.AddListener(v => mc.ChangeBGMVolume());
-		C<Slider>("SESlider", set).onValueChanged.AddListener(v => mc.ChangeSEVolume());
+		Label("backupText", set);
+		New<Slider>("BGMSlider", set).onValueChanged.AddListener(v => mc.ChangeBGMVolume());
+		New<Slider>("SESlider", set).onValueChanged.AddListener(v => mc.ChangeSEVolume());
 		List("BuyList", Off(Go("buyItemPanel", pop)).transform, Auto(Row<GearItem>("GearItem", 720, 150)), true);
 
 		GameObject stage = Go("Stage", null);
@@ -65,17 +65,17 @@ public static partial class Scenes {
 	static QuestItem QuestRow() {
 		QuestItem q = Row<QuestItem>("QuestItem", 720, 900);
 		Transform main = Go("main", q.transform).transform;
-		q.background = C<Image>("background", main);
-		q.stageNumText = T("stageNumText", main);
-		q.stageNumText2 = T("stageNumText2", main);
+		q.background = New<Image>("background", main);
+		q.stageNumText = Label("stageNumText", main);
+		q.stageNumText2 = Label("stageNumText2", main);
 		q.questButton = new Selectable[3];
 		for (int i = 0; i < 3; i++) {
 			GameObject b = Go("stage" + (i + 1), main, typeof(Selectable));
 			q.questButton[i] = b.GetComponent<Selectable>();
 			Go("LockImage", b.transform, typeof(Image));
 			Transform heart = Go("heart", b.transform, typeof(Image)).transform;
-			T("Text", heart);
-			T("Text2", heart);
+			Label("Text", heart);
+			Label("Text2", heart);
 		}
 		return q;
 	}

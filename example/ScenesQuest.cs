@@ -13,7 +13,7 @@ public static partial class Scenes {
 		foreach (string n in new[] { "up", "down", "right", "left", "tap" }) Go(n, c, typeof(Image));
 		Go("Button_pause", c, typeof(Selectable));
 		Go("comboImage", c, typeof(Image));
-		T("comboNum", c);
+		Label("comboNum", c);
 		Transform back = Go("CanvasBack", null).transform;
 		Go("inputHistory", back);
 		Bar("HPBar", back);
@@ -32,13 +32,13 @@ public static partial class Scenes {
 		q.stage = stage.transform;
 		q.gameoverImage = Off(Go("gameover", stage.transform, typeof(SpriteRenderer))).GetComponent<SpriteRenderer>();
 		q.gameClearImage = Off(Go("gameClear", stage.transform, typeof(SpriteRenderer))).GetComponent<SpriteRenderer>();
-		q.testText = T("testText", c);
-		q.stateText = T("stateText", c);
-		q.gameEndPanel = Auto(C<GameEndPanel>("GameEndPanel", c));
+		q.testText = Label("testText", c);
+		q.stateText = Label("stateText", c);
+		q.gameEndPanel = Auto(New<GameEndPanel>("GameEndPanel", c));
 		q.pausePanel = Off(Go("pausePanel", c));
-		L("Text", q.pausePanel.transform, "ポーズ");
+		LangLabel("Text", q.pausePanel.transform, "ポーズ");
 		q.tutorialPanel = Off(Go("tutorialPanel", c));
-		L("Text", q.tutorialPanel.transform, "遊び方");
+		LangLabel("Text", q.tutorialPanel.transform, "遊び方");
 		q.reviewPanel = Off(Go("reviewPanel", c));
 		q.hitEffect = new[] { "hit1", "hit2", "enemy2", "dustYellow" }.Select(n => Host.Prefab(n).AddComponent<ParticleSystem>()).ToArray();
 		GameObject text = Host.Prefab("DamageText");
@@ -54,7 +54,7 @@ public static partial class Scenes {
 	}
 
 	static void Bar(string name, Transform parent) {
-		Slider s = C<Slider>(name, parent);
+		Slider s = New<Slider>(name, parent);
 		Go("Fill", Go("Fill Area", s.transform).transform, typeof(Image));
 		Go("Background", s.transform, typeof(Image));
 	}
@@ -81,14 +81,14 @@ public static partial class Scenes {
 		string[] unit = M.master.unit.Find(u => u.id == 401).name.Split('_');
 		ch.unit = unit[0];
 		ch.face = unit[2];
-		ch.justEffect = C<ParticleSystem>("justEffect", g.transform);
+		ch.justEffect = New<ParticleSystem>("justEffect", g.transform);
 		GameObject impl = Go("Impl", g.transform, typeof(Animation), typeof(animationController));
 		if (enemy) impl.transform.localScale = new Vector3(-1, 1, 1);
 		Animation anim = impl.GetComponent<Animation>();
 		foreach (AnimationClip clip in Clips()) anim.AddClip(clip, clip.name);
 		anim.clip = Clips()[0];
 		animationController ac = impl.GetComponent<animationController>();
-		ac.swingEffect = Enumerable.Range(0, 6).Select(i => C<ParticleSystem>("swing" + i, impl.transform)).ToArray();
+		ac.swingEffect = Enumerable.Range(0, 6).Select(i => New<ParticleSystem>("swing" + i, impl.transform)).ToArray();
 		ac.slashData = Hit("slash", impl.transform, tag, false);
 		Transform body = Go("rot_body", Go("root", impl.transform).transform).transform, t = body;
 		foreach (string n in "rot_arm_back/hand_back/rot_sword/pos_sword".Split('/')) t = Go(n, t).transform;
